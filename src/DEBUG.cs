@@ -24,15 +24,14 @@ namespace KAPSApi
 
         public static void DEBUG_OUT(int level, string message)
         {
+            if (Array.IndexOf(levels, level) >= 0)
+                System.Diagnostics.Trace.Write(message);
         }
 
-        /// <summary>
-        /// prefix becomes part of the format string, so a brace in it makes String.Format throw.
-        /// </summary>
         public static void LogException(string prefix, Exception e)
         {
             DEBUG_OUT(102, KAPSApi.MAIN.DbgHdr + prefix + " EXCEPTION - " + e.Message + "\n");
-            var newmsg = String.Format(prefix + " EXCEPTION {0}", e.Message);
+            var newmsg = String.Format("{0} EXCEPTION {1}", prefix, e.Message);
 			Logger.Instance.Log("[" + DateTime.Now.ToString("hh:mm:ss.fff tt") + "] " + newmsg);
 		}
 
