@@ -214,7 +214,9 @@ namespace KAPSApi
         {
             try
             {
-                if (m_NotificationHealthThread != null)
+                // never the health thread itself, which calls this when it replaces a dead
+                // notification thread
+                if ((m_NotificationHealthThread != null) && (m_NotificationHealthThread != Thread.CurrentThread))
                 {
                     m_NotificationHealthThread.Interrupt();
                     m_NotificationHealthThread.Abort();
@@ -669,8 +671,7 @@ namespace KAPSApi
             {
                 if ((m_NotificationClient != null) && (m_NotificationThreadRun))
                 {
-                    // This call can kill the health thread itself when it replaces a dead
-                    // notification thread.
+                    // Replaces a dead notification thread; the health thread itself stays.
                     StartNotificationThread(false);         // false = don't start yet another health thread!
                 }
                 if (m_NotificationThreadRun)

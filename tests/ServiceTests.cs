@@ -107,7 +107,7 @@ namespace KAPSApi.Tests
         }
 
         [Fact]
-        public void Notifications_ReachClient_AndDisposeEndsThread()
+        public void Notifications_ReachClient_RestartAfterDeath_AndDisposeEndsThread()
         {
             using (var service = new Service("token"))
             {
@@ -124,7 +124,16 @@ namespace KAPSApi.Tests
                 Assert.True(recorder.Notifications.TryTake(out notification, 10000));
                 Assert.Equal("second notification", notification);
 
+                // a dead notification thread is replaced by the health thread
                 var thread = MAIN.m_NotificationThread;
+                thread.Abort();
+                Assert.True(thread.Join(5000));
+                Assert.True(service.Printed("command -1: "));
+                service.Send("third notification");
+                Assert.True(recorder.Notifications.TryTake(out notification, 10000));
+                Assert.Equal("third notification", notification);
+
+                thread = MAIN.m_NotificationThread;
                 MAIN.Dispose();
                 Assert.True(thread.Join(5000));
                 Assert.Null(MAIN.m_NotificationThread);
