@@ -455,7 +455,7 @@ namespace KAPSApi
 
 			// create the serializer
 
-			DataContractJsonSerializer xmlSerializer = new DataContractJsonSerializer(typeof(string));
+			DataContractJsonSerializer jsonSerializer = new DataContractJsonSerializer(typeof(string));
 
 
 
@@ -467,7 +467,7 @@ namespace KAPSApi
 
 			// serialize to the stream
 
-			xmlSerializer.WriteObject(ms, s);
+			jsonSerializer.WriteObject(ms, s);
 
 
 
