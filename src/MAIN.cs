@@ -35,8 +35,8 @@ namespace KAPSApi
 		/// <summary>
 		/// All-ones stays here until a REGISTRY getter writes through the ref.
 		/// </summary>
-		internal static ulong PIEAPIVersionNumber = 0xFFFFFFFFFFFFFFFF;
-		internal static ulong PIEAPIVersionNumberMIN = 0xFFFFFFFFFFFFFFFF;
+		internal static ulong PIEAPIVersionNumber = ulong.MaxValue;
+		internal static ulong PIEAPIVersionNumberMIN = ulong.MaxValue;
         internal static ulong UsingDriverScoring = 0;
         internal static ulong NumWifiAdapters = 0;
         internal static ulong MaxScoreDefault = 0;

@@ -47,8 +47,8 @@ namespace KAPSApi.Tests
                 key.DeleteValue("PIEAPIVersion");
                 key.DeleteValue("UsingDriverScoring");
                 key.DeleteValue("SystemGuid");
-                MAIN.PIEAPIVersionNumber = 0xFFFFFFFFFFFFFFFF;
-                Assert.Equal(0xFFFFFFFFFFFFFFFF, MAIN.GetPIEAPIVersion());
+                MAIN.PIEAPIVersionNumber = ulong.MaxValue;
+                Assert.Equal(ulong.MaxValue, MAIN.GetPIEAPIVersion());
                 Assert.Equal(0UL, MAIN.GetUsingDriverScoring());
                 Assert.Equal("guid-1", MAIN.SystemGuid());
             }
