@@ -46,7 +46,7 @@ namespace KAPSApi
 		internal static string DBSPrimaryAdapterGuidString = "";
 
 
-		internal static string ProfileNetworksJsonString = "";
+		internal static string ProfiledNetworksJsonString = "";
 		internal static bool NeedToSendCurrentDirectory = true;
 
 		private static Func<string, string> _StrobeClient = null;
@@ -335,8 +335,8 @@ namespace KAPSApi
 
         public static string ProfiledNetworksJson()
 		{
-			REGISTRY.GetProfiledNetworksJson(ref ProfileNetworksJsonString);
-            return ProfileNetworksJsonString;
+			REGISTRY.GetProfiledNetworksJson(ref ProfiledNetworksJsonString);
+            return ProfiledNetworksJsonString;
 		}
 
 
