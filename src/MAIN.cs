@@ -116,8 +116,7 @@ namespace KAPSApi
                     _Tok = art2;
                 // NeedToSendCurrentDirectory stays true when the service is down or the send
                 // fails.
-                var gotDirSent = PIPE_HELPER.SendClientDirectory(Directory.GetCurrentDirectory());
-                if (gotDirSent)
+                if (PIPE_HELPER.SendClientDirectory(Directory.GetCurrentDirectory()))
                     NeedToSendCurrentDirectory = false;
             }
             return ServiceRunning;
@@ -301,7 +300,7 @@ namespace KAPSApi
             // in case not going through KAPS main process
             if (ServiceRunning)
             {
-                TimeSpan deltaTimespan = new TimeSpan(thisPollTime.Ticks - lastSvcPoll.Ticks);
+                TimeSpan deltaTimespan = thisPollTime - lastSvcPoll;
                 if (deltaTimespan.TotalSeconds < 5.0)
                 {
                     return true;
@@ -570,7 +569,7 @@ namespace KAPSApi
 		/// </summary>
 		internal static string CandidateToJson(Candidate candidate)
 		{
-			string ret = "{" +
+			return "{" +
 					"\"ssid\":\"" + candidate.ssid + "\"" +
 					", \"bssid\":\"" + candidate.bssid + "\"" +
 					", \"channel\":\"" + candidate.channel + "\"" +
@@ -590,7 +589,6 @@ namespace KAPSApi
 					", \"ano\":\"" + candidate.ano + "\"" +
 					", \"hasinternet\":\"" + candidate.hasinternet + "\"" +
 					"}";
-			return ret;
 		}
 		/// <summary>
 		/// A negative limit means no limit; 0 gives "[]". An empty list gives "[]", and a null list
